@@ -1,0 +1,9 @@
+using System.Web;
+
+namespace PELBENEX
+{
+    public class BaseCatalog
+    {
+        public BaseCatalog() { }
+    }
+}

@@ -1,0 +1,13 @@
+namespace PELBENEX.Web
+{
+    public partial class SharedByMePage
+    {
+        protected global::System.Web.UI.WebControls.Repeater rptSharedHierarchies;
+
+        protected global::System.Web.UI.WebControls.Label lblEmptyFolders;
+
+        protected global::System.Web.UI.WebControls.Repeater rptSharedDocuments;
+
+        protected global::System.Web.UI.WebControls.Label lblEmptyDocs;
+    }
+}

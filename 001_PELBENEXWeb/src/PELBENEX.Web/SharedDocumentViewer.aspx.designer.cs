@@ -1,0 +1,7 @@
+namespace PELBENEX.Web
+{
+    public partial class SharedDocumentViewer
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}

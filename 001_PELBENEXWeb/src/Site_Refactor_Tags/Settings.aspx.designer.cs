@@ -1,0 +1,7 @@
+namespace PELBENEX.Web
+{
+    public partial class Settings
+    {
+        protected global::System.Web.UI.WebControls.Literal litSettingsMenu;
+    }
+}
