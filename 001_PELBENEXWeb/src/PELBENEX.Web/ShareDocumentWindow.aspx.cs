@@ -56,6 +56,7 @@ namespace PELBENEX.Web
             if (int.TryParse(ddlUsers.SelectedValue, out int selectedUserId))
             {
                 var newShare = _shareBL.ShareDocument(DocumentId, UserId, selectedUserId);
+                BindData();
 
                 if (newShare != null)
                 {
@@ -64,8 +65,6 @@ namespace PELBENEX.Web
                     txtShareLink.Text = $"{baseUrl}{appPath}/SharedDocumentViewer.aspx?ID={newShare.ShareLink}";
                     pnlShareResult.Visible = true;
                 }
-
-                BindData();
             }
         }
 

@@ -26,7 +26,7 @@ namespace PELBENEX.BL
 
                 DataTable dt = DA.SQL.RunQuery(q, P, c, null);
 
-                return ((int)dt.Rows[0][0] > 0);
+                return (Convert.ToInt32(dt.Rows[0][0]) > 0);
             }
         }
 

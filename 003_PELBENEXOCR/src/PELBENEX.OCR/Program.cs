@@ -168,7 +168,7 @@ namespace PELBENEX.OCR
                             // Check if a log already exists for today
                             var checkDt = SQL.RunQuery("SELECT COUNT(*) FROM SizeOnDiskLog WHERE CAST(LogDate AS DATE) = CAST(GETDATE() AS DATE)", null, conn, null);
                             
-                            if (checkDt.Rows.Count > 0 && (int)checkDt.Rows[0][0] == 0)
+                            if (checkDt.Rows.Count > 0 && Convert.ToInt32(checkDt.Rows[0][0]) == 0)
                             {
                                 long totalSizeBytes = 0;
                                 string imgPath = ConfigurationManager.AppSettings["ImagesPath"];
