@@ -502,7 +502,7 @@ namespace System.Data.Entity
         static bool IsScalar(Type t)
         {
             t = Nullable.GetUnderlyingType(t) ?? t;
-            return t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal) || t == typeof(DateTime) || t == typeof(Guid) || t == typeof(byte[]);
+            return t.IsPrimitive || t == typeof(string) || t == typeof(decimal) || t == typeof(DateTime);
         }
 
         public static object ToClr(object value, Type type)

@@ -7,7 +7,7 @@ using System.IO;
 
 namespace Tesseract
 {
-    public enum EngineMode { TesseractOnly, LstmOnly, TesseractAndLstm, Default }
+    public enum EngineMode { Default }
 
     public class TesseractEngine : IDisposable
     {
