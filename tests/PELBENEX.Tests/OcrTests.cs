@@ -60,8 +60,17 @@ namespace PELBENEX.Tests
 
             var settings = $"pelbenexCS={System.Configuration.ConfigurationManager.AppSettings["pelbenexCS"]}\nImagesPath={images}\nPDFsPath={run}/pdfs\n"
                 + "DiskSizeInMB=0.01\nWarningFilesSizePercent=1\nWarningFilesPercentEmail=avisos@pelbenex.local\nMinutesToRun=";
-            bool afterFive = DateTime.Now.Hour >= 5;
+            File.WriteAllBytes(Directory.CreateDirectory(run + "/pdfs").FullName + "/a.pdf", new byte[20480]);
+            var mail = Directory.CreateDirectory(run + "/mail").FullName;
+            long expected = DateTime.Now.Hour >= 5 ? 1 : 0; // 0.02 MB logged and warned after 05:00, once a day
+            void DiskLoggedOnce()
+            {
+                Assert.Equal(expected, Site.Scalar("SELECT COUNT(*) FROM SizeOnDiskLog WHERE LogDate = CURDATE() AND TotalSizeMB = 0.02"));
+                Assert.Equal(expected, Directory.GetFiles(mail).Length);
+                Assert.All(Directory.GetFiles(mail), m => Assert.Contains("To: avisos@pelbenex.local", File.ReadAllText(m)));
+            }
             Assert.Equal(0, RunOcr(run, settings + "1"));
+            DiskLoggedOnce();
 
             Assert.Contains("entrega número uno", (string)Site.Scalar("SELECT OCRText FROM Documents WHERE Id = @p1", single.Id));
             Assert.False(File.Exists(Path.Combine(folder, single.Filename + ".png")));
@@ -73,12 +82,7 @@ namespace PELBENEX.Tests
             Assert.NotEqual(0L, Site.Scalar("SELECT COUNT(*) FROM Logs l JOIN Events e ON e.Id = l.EventId WHERE e.Name = 'OCR COMPLETADO' AND l.SubId = @p1", single.Id));
 
             Assert.Equal(0, RunOcr(run, settings + "0"));
-            long expected = afterFive ? 1 : 0;
-            Assert.Equal(expected, Site.Scalar("SELECT COUNT(*) FROM SizeOnDiskLog WHERE CAST(LogDate AS DATE) = CURDATE()"));
-            var mails = Directory.Exists(Path.Combine(run, "mail")) ? Directory.GetFiles(Path.Combine(run, "mail")) : new string[0];
-            Assert.Equal(expected, mails.Length);
-            if (afterFive)
-                Assert.Contains("To: avisos@pelbenex.local", File.ReadAllText(mails[0]));
+            DiskLoggedOnce();
         }
 
         [Fact]
