@@ -95,6 +95,8 @@ namespace PELBENEX.Tests
             var d = new Data();
             string name = Site.Unique("Lista");
             var bl = new ListBL();
+            string friends = Site.Unique("Lista");
+            bl.CreateListAndAddDocument(friends, "", d.Doc1.Id, d.Friend.Id);
             var list = bl.CreateListAndAddDocument(name, "Mi descripción", d.Doc1.Id, d.Owner.Id);
             bl.AddDocumentToList(d.Doc2.Id, list.Id, d.Owner.Id);
 
@@ -113,6 +115,7 @@ namespace PELBENEX.Tests
             Assert.DoesNotContain(d.Doc1.UserFilename, b.Html);
             Assert.Contains("Esta lista contiene 1 documento(s).", b.Html);
             Assert.Equal(1L, InList(name));
+            Assert.Equal(1L, InList(friends));
 
             b.PostBack(Command(b, "btnDeleteList"));
             Assert.DoesNotContain(name, b.Html);

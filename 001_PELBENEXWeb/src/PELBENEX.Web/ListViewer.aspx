@@ -33,7 +33,7 @@
                                     <span><%# Eval("Documents.UserFilename") %></span>
                                     <span>
                                         <asp:LinkButton ID="lnkPreview" runat="server" CommandName="PreviewDocument" CommandArgument='<%# Eval("DocumentId") %>'>Vista previa</asp:LinkButton>
-                                        <asp:LinkButton ID="lnkRemove" runat="server" CommandName="RemoveDocument" CommandArgument='<%# Eval("DocumentId") %>'
+                                        <asp:LinkButton ID="lnkRemove" runat="server" CommandName="RemoveDocument" CommandArgument='<%# Eval("Id") %>'
                                             OnClientClick="return confirm('¿Quitar el documento de la lista?');">Quitar</asp:LinkButton>
                                     </span>
                                 </div>

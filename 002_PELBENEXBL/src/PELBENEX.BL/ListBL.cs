@@ -102,7 +102,7 @@ namespace PELBENEX.BL
 
         public void RemoveDocumentFromListById(int listDocumentXrefId)
         {
-            var xref = _context.ListDocumentXREF.FirstOrDefault(x => x.DocumentId == listDocumentXrefId);
+            var xref = _context.ListDocumentXREF.FirstOrDefault(x => x.Id == listDocumentXrefId);
             if (xref != null)
             {
                 _context.ListDocumentXREF.Remove(xref);
