@@ -14,7 +14,8 @@ namespace PELBENEX.Tests
             var caja = new HierarchyBL().AddHierarchy("Caja 1", 1, null, user.Id);
             new DocumentBL().AddDocument(caja.Id, Guid.NewGuid().ToString(), user.Id, 1, "Doc");
 
-            var browser = new Browser().Login(user.Username, user.Password);
+            Site.Query("UPDATE Users SET Password = @p1 WHERE Id = @p2", "GR&#7vTy", user.Id);
+            var browser = new Browser().Login(user.Username, "GR&#7vTy");
             Assert.Equal(302, browser.Status);
             Assert.EndsWith("/Home.aspx", browser.Location);
             var home = browser.Get("Home.aspx").Html;

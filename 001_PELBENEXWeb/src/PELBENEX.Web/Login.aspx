@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" Inherits="PELBENEX.Web.Login" %>
+<%@ Page Language="C#" AutoEventWireup="true" ValidateRequest="false" Inherits="PELBENEX.Web.Login" %>
 <!DOCTYPE html>
 <html>
 <head runat="server">
