@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Data;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -151,6 +153,18 @@ namespace PELBENEX.Tests
             Assert.Equal(pdf, _b.Body);
             Assert.Equal(400, _b.Get("Download.aspx?id=abc").Status);
             Assert.Equal(404, _b.Get("Download.aspx?id=999999999").Status);
+        }
+
+        [Fact]
+        public void APrivateDocumentIsPreviewedAndDownloadedFromItsOwnersFolder()
+        {
+            var doc = new DocumentBL().AddDocument(_folder.Id, Guid.NewGuid() + ".pdf", _user.Id, 1, "Privado");
+            Site.Query("UPDATE Documents SET IsPrivate = 1 WHERE Id = @p1", doc.Id);
+            var dir = Path.Combine(ConfigurationManager.AppSettings["UserFilesBasePath"], _user.Id.ToString(), new HierarchyBL().GetHierarchyFilePath(_folder.Id));
+            Directory.CreateDirectory(dir);
+            File.WriteAllBytes(Path.Combine(dir, doc.Filename), Pdf(1, "privado"));
+            Assert.Equal(Pdf(1, "privado"), _b.Get("Preview.aspx?id=" + doc.Id).Body);
+            Assert.Equal(Pdf(1, "privado"), _b.Get("Download.aspx?id=" + doc.Id).Body);
         }
 
         [Fact]

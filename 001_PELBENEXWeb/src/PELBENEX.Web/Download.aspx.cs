@@ -44,7 +44,7 @@ namespace PELBENEX.Web
             string relativePath = hierarchyBL.GetHierarchyFilePath(document.HierarchyId.Value);
 
             string basePath = document.IsPrivate == true ?
-                                ConfigurationManager.AppSettings["UserFilesBasePath"] + UserId.ToString() + "\\" :
+                                ConfigurationManager.AppSettings["UserFilesBasePath"] + UserId.ToString() + Path.DirectorySeparatorChar :
                                 ConfigurationManager.AppSettings["DocumentBasePath"];
 
             string storageFileName = document.IsPrivate == true ? document.Filename : document.Filename + ".pdf";

@@ -46,7 +46,7 @@ namespace PELBENEX.Web
             string relativePath = hierarchyBL.GetHierarchyFilePath(document.HierarchyId.Value);
 
             string basePath = document.IsPrivate == true ?
-                                ConfigurationManager.AppSettings["UserFilesBasePath"] + UserId.ToString() + "\\":
+                                ConfigurationManager.AppSettings["UserFilesBasePath"] + UserId.ToString() + Path.DirectorySeparatorChar:
                                 ConfigurationManager.AppSettings["DocumentBasePath"];
 
             string fileName = document.Filename;

@@ -76,7 +76,7 @@ namespace PELBENEX.Web
             HierarchyBL hierarchyBL = new HierarchyBL();
             string relativePath = hierarchyBL.GetHierarchyFilePath(doc.HierarchyId.Value);
 
-            string basePath = doc.IsPrivate.GetValueOrDefault() ? ConfigurationManager.AppSettings["UserFilesBasePath"] + doc.CreatedBy.ToString() + "\\" : ConfigurationManager.AppSettings["DocumentBasePath"];
+            string basePath = doc.IsPrivate.GetValueOrDefault() ? ConfigurationManager.AppSettings["UserFilesBasePath"] + doc.CreatedBy.ToString() + Path.DirectorySeparatorChar : ConfigurationManager.AppSettings["DocumentBasePath"];
             string filePath = Path.Combine(basePath, relativePath, doc.IsPrivate.GetValueOrDefault() ?  doc.Filename : doc.Filename + ".pdf");
 
             if (!File.Exists(filePath))
