@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ClosedXML.Excel;
@@ -29,9 +30,18 @@ namespace PELBENEX.Tests
             Assert.Equal(name + "b", Id("SELECT Name FROM Tags WHERE Id = @p1", id));
             Assert.Contains("<td>" + name + "b</td>", b.Html);
 
+            // A tag still on a document and a folder is deleted with its links: Search still finds the document.
+            var folder = new HierarchyBL().AddHierarchy(Site.Unique("Caja"), 1, null, 1, 1);
+            var doc = new DocumentBL().AddManualDocument(folder.Id, Guid.NewGuid().ToString(), 1, Site.Unique("Etiquetado") + ".pdf");
+            new DocumentBL().AddTagsToDocument(doc.Id, new List<string> { name + "b" }, 1);
+            new HierarchyBL().AddTagsToHierarchy(folder.Id, new List<string> { name + "b" }, 1);
             b.PostBack("DeleteTag", id);
             Assert.Equal("0", Id("SELECT COUNT(*) FROM Tags WHERE Id = @p1", id));
             Assert.DoesNotContain("<td>" + name + "b</td>", b.Html);
+            var search = Site.Admin().Get("Search.aspx");
+            search.Post((search.Name("txtSearchQuery"), doc.UserFilename), (search.Name("btnSearch"), "Buscar"));
+            Assert.Equal(200, search.Status);
+            Assert.Contains(doc.Id.ToString("D8"), search.Html);
 
             // A UA administrator sees and manages only the tags made by users of its UA.
             b.Post((b.Name("hfTagId"), ""), (b.Name("txtTagName"), name), (b.Name("btnSaveTag"), "Guardar"));
@@ -141,14 +151,16 @@ namespace PELBENEX.Tests
             var root = Add("", s + "r");
             var child = Add(root, s + "c");
             var grandchild = Add(child, s + "n");
+            b.Post((b.Name("hfEditId"), ""), (b.Name("hfParentId"), ""), (b.Name("txtNombre"), "  "), (b.Name("txtSiglas"), "X"), (b.Name("btnSave"), "Guardar"));
+            Assert.Contains($"data-id='{root}'", b.Html);
             Assert.Equal($"{child}-1-1,{root}-2-0", Id("SELECT GROUP_CONCAT(CONCAT(UnidadPadreId, '-', NivelJerarquico, '-', EsDirecto) ORDER BY NivelJerarquico) FROM UnidadAdministrativaJerarquia WHERE UnidadHijoId = @p1", grandchild));
             Assert.Contains($"data-id='{grandchild}' data-parent-path=',{root},{child},'", b.Html);
             Assert.Contains($"toggleChildren({root})", b.Html);
 
-            b.Post((b.Name("hfEditId"), child), (b.Name("hfParentId"), ""), (b.Name("txtNombre"), "Renombrada"),
+            b.Post((b.Name("hfEditId"), child), (b.Name("hfParentId"), ""), (b.Name("txtNombre"), "D'Arte"),
                 (b.Name("txtNombreCorto"), "Ren"), (b.Name("txtSiglas"), s + "c"), (b.Name("txtPosicion"), "7"), (b.Name("btnSave"), "Guardar"));
-            Assert.Equal("RENOMBRADA Ren 7", Id("SELECT CONCAT(Nombre, ' ', NombreCorto, ' ', Posicion) FROM UnidadAdministrativa WHERE Id = @p1", child));
-            Assert.Contains("RENOMBRADA", b.Html);
+            Assert.Equal("D'ARTE Ren 7", Id("SELECT CONCAT(Nombre, ' ', NombreCorto, ' ', Posicion) FROM UnidadAdministrativa WHERE Id = @p1", child));
+            Assert.Contains($"openEditModal({child}, 'D\\&#39;ARTE', 'Ren'", b.Html);
 
             b.PostBack("Deactivate", child);
             Assert.Equal("1,0,0", Id("SELECT GROUP_CONCAT(Activo ORDER BY Id) FROM UnidadAdministrativa WHERE Id IN (@p1, @p2, @p3)", root, child, grandchild));

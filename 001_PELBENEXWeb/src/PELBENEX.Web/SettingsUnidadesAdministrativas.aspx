@@ -28,7 +28,7 @@
         <div class="settings-body">
             <h2>Unidades Administrativas</h2>
             <p><input type="button" value="Nueva unidad" onclick="openAddModal('', '')" /></p>
-            <asp:Literal ID="litTree" runat="server" EnableViewState="false" />
+            <asp:Literal ID="litTree" runat="server" />
         </div>
     </div>
 

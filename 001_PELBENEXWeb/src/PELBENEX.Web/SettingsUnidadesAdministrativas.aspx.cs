@@ -172,9 +172,9 @@ namespace PELBENEX.Web
 
                 // Acciones
                 sb.Append("<td class='ua-actions'>");
-                string jsName = System.Web.HttpUtility.HtmlEncode(node.Nombre).Replace("'", "\\'");
-                string jsCorto = System.Web.HttpUtility.HtmlEncode(node.NombreCorto ?? "").Replace("'", "\\'");
-                string jsSiglas = System.Web.HttpUtility.HtmlEncode(node.Siglas).Replace("'", "\\'");
+                string jsName = System.Web.HttpUtility.HtmlEncode(node.Nombre.Replace("'", "\\'"));
+                string jsCorto = System.Web.HttpUtility.HtmlEncode((node.NombreCorto ?? "").Replace("'", "\\'"));
+                string jsSiglas = System.Web.HttpUtility.HtmlEncode(node.Siglas.Replace("'", "\\'"));
 
                 // Add child
                 sb.AppendFormat(
