@@ -4,6 +4,7 @@
 <head runat="server">
     <meta charset="utf-8" />
     <title>PELBENEX - Alta masiva de usuarios</title>
+    <link rel="stylesheet" href="fontawesome/css/all.min.css" />
     <style>
         body { font-family: Arial, sans-serif; margin: 16px; }
         .results-table { border-collapse: collapse; width: 100%; margin-top: 10px; }
