@@ -11,9 +11,8 @@ if [ ${#missing[@]} -gt 0 ]; then
 fi
 FA=$ROOT/001_PELBENEXWeb/src/PELBENEX.Web/fontawesome
 if [ ! -f "$FA/css/all.min.css" ]; then
-  tmp=$(mktemp -d)
-  (cd "$tmp" && npm pack --silent @fortawesome/fontawesome-free@5.15.4 >/dev/null && tar xzf fortawesome-fontawesome-free-5.15.4.tgz)
   mkdir -p "$FA"
-  cp -r "$tmp/package/css" "$tmp/package/webfonts" "$FA/"
-  rm -rf "$tmp"
+  tgz=$(cd "$FA" && npm pack --silent @fortawesome/fontawesome-free@5.15.4)
+  tar xzf "$FA/$tgz" -C "$FA" --strip-components=1 package/css package/webfonts
+  rm "$FA/$tgz"
 fi

@@ -162,9 +162,10 @@ namespace PELBENEX.Tests
             Site.Query("UPDATE Documents SET IsPrivate = 1 WHERE Id = @p1", doc.Id);
             var dir = Path.Combine(ConfigurationManager.AppSettings["UserFilesBasePath"], _user.Id.ToString(), new HierarchyBL().GetHierarchyFilePath(_folder.Id));
             Directory.CreateDirectory(dir);
-            File.WriteAllBytes(Path.Combine(dir, doc.Filename), Pdf(1, "privado"));
-            Assert.Equal(Pdf(1, "privado"), _b.Get("Preview.aspx?id=" + doc.Id).Body);
-            Assert.Equal(Pdf(1, "privado"), _b.Get("Download.aspx?id=" + doc.Id).Body);
+            var pdf = Pdf(1, "privado");
+            File.WriteAllBytes(Path.Combine(dir, doc.Filename), pdf);
+            Assert.Equal(pdf, _b.Get("Preview.aspx?id=" + doc.Id).Body);
+            Assert.Equal(pdf, _b.Get("Download.aspx?id=" + doc.Id).Body);
         }
 
         [Fact]

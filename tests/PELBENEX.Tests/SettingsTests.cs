@@ -30,18 +30,19 @@ namespace PELBENEX.Tests
             Assert.Equal(name + "b", Id("SELECT Name FROM Tags WHERE Id = @p1", id));
             Assert.Contains("<td>" + name + "b</td>", b.Html);
 
-            // A tag still on a document and a folder is deleted with its links: Search still finds the document.
+            // A tag still on a folder and its document is deleted with its links: Search still finds both by name.
             var folder = new HierarchyBL().AddHierarchy(Site.Unique("Caja"), 1, null, 1, 1);
-            var doc = new DocumentBL().AddManualDocument(folder.Id, Guid.NewGuid().ToString(), 1, Site.Unique("Etiquetado") + ".pdf");
+            var doc = new DocumentBL().AddManualDocument(folder.Id, Guid.NewGuid().ToString(), 1, folder.Name + ".pdf");
             new DocumentBL().AddTagsToDocument(doc.Id, new List<string> { name + "b" }, 1);
             new HierarchyBL().AddTagsToHierarchy(folder.Id, new List<string> { name + "b" }, 1);
             b.PostBack("DeleteTag", id);
             Assert.Equal("0", Id("SELECT COUNT(*) FROM Tags WHERE Id = @p1", id));
             Assert.DoesNotContain("<td>" + name + "b</td>", b.Html);
             var search = Site.Admin().Get("Search.aspx");
-            search.Post((search.Name("txtSearchQuery"), doc.UserFilename), (search.Name("btnSearch"), "Buscar"));
+            search.Post((search.Name("txtSearchQuery"), folder.Name), (search.Name("btnSearch"), "Buscar"));
             Assert.Equal(200, search.Status);
             Assert.Contains(doc.Id.ToString("D8"), search.Html);
+            Assert.Contains("<td>Carpeta</td>", search.Html);
 
             // A UA administrator sees and manages only the tags made by users of its UA.
             b.Post((b.Name("hfTagId"), ""), (b.Name("txtTagName"), name), (b.Name("btnSaveTag"), "Guardar"));
