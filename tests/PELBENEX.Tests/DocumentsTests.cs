@@ -66,6 +66,13 @@ namespace PELBENEX.Tests
 
         static string Row(int item, string control) => P + "rptContents$ctl" + item.ToString("D2") + "$" + control;
 
+        /// <summary>A user of a new UA, with a caja of its own.</summary>
+        static (Browser browser, Hierarchies caja) Stranger()
+        {
+            var user = Site.NewUser(UnidadAdministrativaBL.AddUnidad("Otra unidad", "Otra", Site.Unique("OU"), 1, null).Siglas, "CONSULTA");
+            return (new Browser().Login(user.Username, user.Password), new HierarchyBL().AddHierarchy(Site.Unique("Caja"), 1, null, user.Id, user.UnidadAdministrativaId));
+        }
+
         static int Count(string table, string where, params object[] values) =>
             Convert.ToInt32(Site.Scalar("SELECT COUNT(*) FROM " + table + " WHERE " + where, values));
 
@@ -74,20 +81,22 @@ namespace PELBENEX.Tests
         {
             var tag = Site.Unique("etiqueta");
             new HierarchyBL().AddTagsToHierarchy(_folder.Id, new List<string> { tag }, _user.Id);
-            new HierarchyBL().AddHierarchy("Otra caja", 1, null, _user.Id, _ua.Id);
+            new HierarchyBL().AddHierarchy("Otra <caja>", 1, null, _user.Id, _ua.Id);
+            new HierarchyBL().AddHierarchy("Memoria <2024> & anexos", 2, _caja.Id, _user.Id, _ua.Id);
 
             _b.Get("DocumentsView.aspx");
-            Assert.Contains("&#128193; Otra caja<", _b.Html);
+            Assert.Contains("&#128193; Otra &lt;caja&gt;<", _b.Html);
+            Assert.Contains("&#128193; Memoria &lt;2024&gt; &amp; anexos<", _b.Html);
             var uaNode = Regex.Match(_b.Html, @"(sel\|[0-9_]+)&#39;\)"">&#127970; " + _ua.Siglas + "<").Groups[1].Value;
             _b.PostBack(P + "tvHierarchies", uaNode);
             Assert.Contains(_ua.Siglas + " - Documentos<", _b.Html);
-            Assert.Contains("Otra caja", _b.Html);
+            Assert.Contains("Otra &lt;caja&gt;", _b.Html);
 
             _b.PostBack(Row(1, "lnkOpenFolder"));
             Assert.Contains(_ua.Siglas + " &gt; " + _caja.Name + "<", _b.Html);
             Assert.Contains("class=\"tag\">" + tag + "<", _b.Html);
             _b.PostBack(Row(1, "lnkOpenFolder"));
-            Assert.Contains(_caja.Name + " > Expedientes<", _b.Html);
+            Assert.Contains(_caja.Name + " &gt; Expedientes<", _b.Html);
             Assert.Contains("Esta carpeta está vacía.", _b.Html);
             Assert.Contains("openUploadFileWindow(" + _folder.Id + ")", _b.Html);
 
@@ -98,7 +107,7 @@ namespace PELBENEX.Tests
 
             _b.Post((P + "txtSearch", "expedientes"), (P + "btnSearch", "Buscar"));
             Assert.Contains("&#128193; Expedientes<", _b.Html);
-            Assert.DoesNotContain("&#128193; Otra caja<", _b.Html);
+            Assert.DoesNotContain("&#128193; Otra &lt;caja&gt;<", _b.Html);
         }
 
         [Fact]
@@ -106,6 +115,8 @@ namespace PELBENEX.Tests
         {
             Assert.Contains("Seleccione el archivo a subir.", UploadWindow(_folder.Id, "", new byte[0]).Html);
             Assert.Contains("Sólo se permiten archivos PDF.", UploadWindow(_folder.Id, "nota.txt", Encoding.ASCII.GetBytes("hola")).Html);
+            var stranger = Stranger().browser.Get("UploadFileWindow.aspx?HierarchyId=" + _folder.Id);
+            Assert.DoesNotContain("Archivo subido exitosamente", stranger.Upload("fileUpload1", "Ajeno.pdf", Pdf(1, "ajeno"), ("btnUpload", "Subir")).Html);
             Assert.Equal(0, Count("Documents", "HierarchyId = @p1", _folder.Id));
 
             var id = Upload(_folder.Id, "Informe anual.pdf", Pdf(1, "informe"));
@@ -166,6 +177,11 @@ namespace PELBENEX.Tests
             File.WriteAllBytes(Path.Combine(dir, doc.Filename), pdf);
             Assert.Equal(pdf, _b.Get("Preview.aspx?id=" + doc.Id).Body);
             Assert.Equal(pdf, _b.Get("Download.aspx?id=" + doc.Id).Body);
+
+            var note = new DocumentBL().AddManualDocument(_folder.Id, Guid.NewGuid() + ".txt", _user.Id, "Nota.txt");
+            Site.Query("UPDATE Documents SET IsPrivate = 1 WHERE Id = @p1", note.Id);
+            File.WriteAllText(Path.Combine(dir, note.Filename), "hola");
+            Assert.StartsWith("text/plain", _b.Get("Preview.aspx?id=" + note.Id).ContentType);
         }
 
         [Fact]
@@ -196,14 +212,24 @@ namespace PELBENEX.Tests
         {
             var a = Upload(_folder.Id, "A.pdf", Pdf(2, "a"));
             var b = Upload(_folder.Id, "B.pdf", Pdf(3, "b"));
+            var lost = Upload(_folder.Id, "C.pdf", Pdf(1, "c"));
+            File.Delete(Path.Combine(ConfigurationManager.AppSettings["DocumentBasePath"], new HierarchyBL().GetHierarchyFilePath(_folder.Id), Site.Scalar("SELECT Filename FROM Documents WHERE Id = @p1", lost) + ".pdf"));
             new DocumentBL().UpdateOcrText(a, "texto a");
             new DocumentBL().UpdateOcrText(b, "texto b");
             Open(_b, _folder.Id);
             Assert.Contains("class=\"doc-check\" value=\"" + b + "\"", _b.Html);
             Assert.Contains("MergePDF.aspx?DocumentIds=", _b.Html);
 
-            _b.Get("MergePDF.aspx?DocumentIds=" + a + "," + b);
-            Assert.Contains("lblDocCount\">2<", _b.Html);
+            // Another UA's user can't merge them.
+            var (browser, caja) = Stranger();
+            browser.Get("MergePDF.aspx?DocumentIds=" + a + "," + b);
+            browser.Post(("txtFilename", "Ajeno"), ("ddlFolder", caja.Id.ToString()), ("chkDeleteOriginals", "on"), ("btnMerge", "Unir"));
+            Assert.Contains("No se encontraron suficientes documentos.", browser.Html);
+            Assert.Equal(2, Count("Documents", "Id IN (@p1, @p2)", a, b));
+
+            // The document whose file is missing is neither merged nor deleted.
+            _b.Get("MergePDF.aspx?DocumentIds=" + a + "," + b + "," + lost);
+            Assert.Contains("lblDocCount\">3<", _b.Html);
             _b.Post(("txtFilename", "Unido"), ("ddlFolder", _caja.Id.ToString()), ("chkDeleteOriginals", "on"), ("btnMerge", "Unir"));
             Assert.Contains("PDF creado exitosamente: Unido.pdf", _b.Html);
 
@@ -211,6 +237,7 @@ namespace PELBENEX.Tests
             Assert.Equal("Unido.pdf", merged["UserFilename"]);
             Assert.Matches(@"^texto a\s+texto b$", Convert.ToString(merged["OCRText"]));
             Assert.Equal(0, Count("Documents", "Id IN (@p1, @p2)", a, b));
+            Assert.Equal(1, Count("Documents", "Id = @p1", lost));
             Assert.Equal(5, PageCount(_b.Get("Download.aspx?id=" + merged["Id"]).Body));
         }
 

@@ -21,14 +21,14 @@ namespace PELBENEX.Tests
             public Data()
             {
                 var h = new HierarchyBL();
-                Folder = h.AddHierarchy(Site.Unique("Caja"), 1, null, Owner.Id, 1);
+                Folder = h.AddHierarchy(Site.Unique("Caja <Actas & anexos> "), 1, null, Owner.Id, 1);
                 Sub = h.AddHierarchy(Site.Unique("Sub"), 2, Folder.Id, Owner.Id, 1);
                 Doc1 = NewDoc(Folder, "Uno"); Doc2 = NewDoc(Folder, "Dos"); SubDoc = NewDoc(Sub, "Sub");
             }
 
             Documents NewDoc(Hierarchies folder, string name)
             {
-                var doc = new DocumentBL().AddManualDocument(folder.Id, Guid.NewGuid().ToString(), Owner.Id, Site.Unique(name) + ".pdf");
+                var doc = new DocumentBL().AddManualDocument(folder.Id, Guid.NewGuid().ToString(), Owner.Id, Site.Unique(name + " <b>&</b> ") + ".pdf");
                 var dir = Path.Combine(ConfigurationManager.AppSettings["DocumentBasePath"], new HierarchyBL().GetHierarchyFilePath(folder.Id));
                 Directory.CreateDirectory(dir);
                 File.WriteAllText(Path.Combine(dir, doc.Filename + ".pdf"), "%PDF-1.4\n% " + doc.UserFilename + "\n%%EOF\n");
@@ -37,6 +37,9 @@ namespace PELBENEX.Tests
         }
 
         static Browser As(Users u) => new Browser().Login(u.Username, u.Password);
+
+        /// <summary>A stored name as the page shows it.</summary>
+        static string Html(string name) => System.Net.WebUtility.HtmlEncode(name);
 
         /// <summary>The postback target of the row-th link whose id ends with the given one.</summary>
         static string Command(Browser b, string id, int row = 0) =>
@@ -68,6 +71,13 @@ namespace PELBENEX.Tests
             b.PostBack(Command(b, "lnkRemove"));
             Assert.Contains("El documento no está en ninguna lista.", b.Html);
             Assert.Equal(1L, InList(name));
+
+            // Another user's list is shown, and its Quitar leaves it as it is.
+            string friends = Site.Unique("Lista <de Ana> ");
+            new ListBL().CreateListAndAddDocument(friends, "", d.Doc2.Id, d.Friend.Id);
+            Assert.Contains("<span>" + Html(friends) + "</span>", b.Get("AddToListWindow.aspx?DocumentId=" + d.Doc2.Id).Html);
+            b.PostBack(Command(b, "lnkRemove"));
+            Assert.Equal(1L, InList(friends));
         }
 
         [Fact]
@@ -102,17 +112,17 @@ namespace PELBENEX.Tests
 
             var b = As(d.Owner).Get("ListViewer.aspx");
             Assert.Contains(name, b.Html);
-            Assert.Contains(d.Doc1.UserFilename, b.Html);
-            Assert.Contains(d.Doc2.UserFilename, b.Html);
+            Assert.Contains(Html(d.Doc1.UserFilename), b.Html);
+            Assert.Contains(Html(d.Doc2.UserFilename), b.Html);
             Assert.Contains("Esta lista contiene 2 documento(s).", b.Html);
             Assert.DoesNotContain("previewFrame", b.Html);
 
             b.PostBack(Command(b, "lnkPreview", 1));
             Assert.Contains("src=\"Preview.aspx?id=" + d.Doc2.Id + "\"", b.Html);
-            Assert.Contains("lblPreviewDocName\">" + d.Doc2.UserFilename + "<", b.Html);
+            Assert.Contains("lblPreviewDocName\">" + Html(d.Doc2.UserFilename) + "<", b.Html);
 
             b.PostBack(Command(b, "lnkRemove", 0));
-            Assert.DoesNotContain(d.Doc1.UserFilename, b.Html);
+            Assert.DoesNotContain(Html(d.Doc1.UserFilename), b.Html);
             Assert.Contains("Esta lista contiene 1 documento(s).", b.Html);
             Assert.Equal(1L, InList(name));
             Assert.Equal(1L, InList(friends));
@@ -129,6 +139,7 @@ namespace PELBENEX.Tests
         {
             var d = new Data();
             var b = As(d.Owner);
+            var other = As(Site.NewUser("ADM-SIS", "CONSULTA"));
             foreach (var (window, viewer, table, key, id) in new[] {
                 ("ShareDocumentWindow.aspx?DocumentId=", "SharedDocumentViewer.aspx?ID=", "SharedDocuments", "DocumentId", d.Doc1.Id),
                 ("ShareHierarchyWindow.aspx?HierarchyId=", "SharedHierarchyViewer.aspx?ID=", "SharedHierarchies", "HierarchyId", d.Folder.Id) })
@@ -141,6 +152,8 @@ namespace PELBENEX.Tests
                 Assert.Contains(d.Friend.FullName, b.Html);
                 Assert.DoesNotContain("<option value=\"" + d.Friend.Id + "\"", b.Html);
 
+                other.Get(window + id).PostBack(Command(other, "lnkRemove"));
+                Assert.Equal(1L, (long)Site.Scalar($"SELECT COUNT(*) FROM {table} WHERE {key} = @p1", id));
                 b.PostBack(Command(b, "lnkRemove"));
                 Assert.Equal(0L, (long)Site.Scalar($"SELECT COUNT(*) FROM {table} WHERE {key} = @p1", id));
                 Assert.Contains("value=\"" + d.Friend.Id + "\">" + d.Friend.FullName, b.Html);
@@ -156,10 +169,10 @@ namespace PELBENEX.Tests
             var folder = share.ShareHierarchy(d.Folder.Id, d.Owner.Id, d.Friend.Id);
 
             var b = As(d.Friend).Get("SharedDocumentsPage.aspx");
-            Assert.Contains("SharedDocumentViewer.aspx?ID=" + doc.ShareLink + "' target=\"_blank\">" + d.Doc1.UserFilename + "<", b.Html);
-            Assert.Contains("SharedHierarchyViewer.aspx?ID=" + folder.ShareLink + "'>" + d.Folder.Name + "<", b.Html);
+            Assert.Contains("SharedDocumentViewer.aspx?ID=" + doc.ShareLink + "' target=\"_blank\">" + Html(d.Doc1.UserFilename) + "<", b.Html);
+            Assert.Contains("SharedHierarchyViewer.aspx?ID=" + folder.ShareLink + "'>" + Html(d.Folder.Name) + "<", b.Html);
             Assert.Contains(d.Owner.FullName, b.Html);
-            Assert.Contains(d.Folder.Name, b.Get("SharedHierarchiesPage.aspx").Html);
+            Assert.Contains(Html(d.Folder.Name), b.Get("SharedHierarchiesPage.aspx").Html);
 
             b.Get("SharedDocumentViewer.aspx?ID=" + doc.ShareLink);
             Assert.Equal(200, b.Status);
@@ -182,12 +195,12 @@ namespace PELBENEX.Tests
             var link = new ShareBL().ShareHierarchy(d.Folder.Id, d.Owner.Id, d.Friend.Id).ShareLink;
 
             var b = As(d.Friend).Get("SharedHierarchyViewer.aspx?ID=" + link);
-            Assert.Contains("lblFolderName\">" + d.Folder.Name + "<", b.Html);
+            Assert.Contains("lblFolderName\">" + Html(d.Folder.Name) + "<", b.Html);
             Assert.Contains("lblSharedBy\">" + d.Owner.FullName + "<", b.Html);
             foreach (var doc in new[] { d.Doc1, d.Doc2 })
             {
                 var href = "SharedDocumentViewer.aspx?ID=" + link + "&DocId=" + doc.Id;
-                Assert.Contains(href + "' target=\"_blank\">" + doc.UserFilename + "<", b.Html);
+                Assert.Contains(href + "' target=\"_blank\">" + Html(doc.UserFilename) + "<", b.Html);
                 var file = As(d.Friend).Get(href);
                 Assert.Equal("application/pdf", file.ContentType);
                 Assert.Contains(doc.UserFilename, file.Html);
@@ -207,13 +220,13 @@ namespace PELBENEX.Tests
             share.ShareHierarchy(d.Folder.Id, d.Owner.Id, d.Friend.Id);
 
             var b = As(d.Owner).Get("SharedByMePage.aspx");
-            Assert.Contains(d.Doc1.UserFilename, b.Html);
-            Assert.Contains(d.Folder.Name, b.Html);
+            Assert.Contains(Html(d.Doc1.UserFilename), b.Html);
+            Assert.Contains(Html(d.Folder.Name), b.Html);
             Assert.Contains(d.Friend.FullName, b.Html);
 
             b.PostBack(Command(b, "rptSharedDocuments\\$ctl01\\$lnkUnshare"));
             Assert.Contains("No ha compartido documentos.", b.Html);
-            Assert.Contains(d.Folder.Name, b.Html);
+            Assert.Contains(Html(d.Folder.Name), b.Html);
             b.PostBack(Command(b, "rptSharedHierarchies\\$ctl01\\$lnkUnshare"));
             Assert.Contains("No ha compartido carpetas.", b.Html);
             Assert.Equal(0L, (long)Site.Scalar("SELECT COUNT(*) FROM SharedDocuments WHERE CreatedBy = @p1", d.Owner.Id)

@@ -69,7 +69,7 @@ namespace PELBENEX.Tests
             Assert.Contains($"<option value='{ua}'>", b.Html);
 
             b.Post((b.Name("hfUserId"), ""), (b.Name("txtFirstname"), "Lucía"), (b.Name("txtLastname"), last),
-                (b.Name("txtLastname2"), "Ruiz"), (b.Name("txtPhone"), "5551234"), (b.Name("txtEmail"), email), ("ddlUA", ua),
+                (b.Name("txtLastname2"), "Ruiz \"Chico\""), (b.Name("txtPhone"), "5551234"), (b.Name("txtEmail"), email), ("ddlUA", ua),
                 (b.Name("btnSaveUser"), "Guardar"));
             var row = Site.Query("SELECT Id, Username, Password, Firstname, UnidadAdministrativaId FROM Users WHERE Email = @p1", email).Rows[0];
             var id = row["Id"].ToString();
@@ -77,6 +77,7 @@ namespace PELBENEX.Tests
             Assert.Equal("LUCÍA", row["Firstname"]);
             Assert.Equal(ua, row["UnidadAdministrativaId"].ToString());
             Assert.Contains("<span class='usr-username'>" + row["Username"] + "</span>", b.Html);
+            Assert.Contains("'RUIZ \\&quot;CHICO\\&quot;'", b.Html);
             var message = EmailTests.MailFor(mail, row["Username"].ToString());
             Assert.Contains("To: " + email, message);
             Assert.Contains(System.Net.WebUtility.HtmlEncode(row["Password"].ToString()), message);
@@ -92,6 +93,14 @@ namespace PELBENEX.Tests
             b.Post((b.Name("btnSaveRoles"), "Guardar roles"), ("selectedRoles", RoleId("CONSULTA")));
             Assert.Equal("CONSULTA", Id("SELECT GROUP_CONCAT(r.Name) FROM UserRoleXREF x JOIN Roles r ON r.Id = x.RoleId WHERE x.UserId = @p1", id));
             Assert.Contains("<span class='usr-role-badge'>", b.Html);
+
+            // An administrator of another UA can't edit, give roles to or delete this user.
+            var uaAdmin = Site.NewUser(Id("SELECT Siglas FROM UnidadAdministrativa WHERE Id = @p1", NewUA("UX")), "ADMINISTRADOR");
+            var u = new Browser().Login(uaAdmin.Username, uaAdmin.Password).Get("SettingsUsers.aspx");
+            u.Post((u.Name("hfUserId"), id), (u.Name("txtFirstname"), "Otro"), (u.Name("txtLastname"), "Nombre"), (u.Name("btnSaveUser"), "Guardar"));
+            u.Post((u.Name("hfRolesUserId"), id), (u.Name("btnSaveRoles"), "Guardar roles"));
+            u.PostBack("DeleteUser", id);
+            Assert.Equal("LUCÍA CONSULTA", Id("SELECT CONCAT(MAX(u.Firstname), ' ', GROUP_CONCAT(r.Name)) FROM Users u JOIN UserRoleXREF x ON x.UserId = u.Id JOIN Roles r ON r.Id = x.RoleId WHERE u.Id = @p1", id));
 
             b.PostBack("DeleteUser", id);
             Assert.Equal("0", Id("SELECT COUNT(*) FROM Users WHERE Id = @p1", id));

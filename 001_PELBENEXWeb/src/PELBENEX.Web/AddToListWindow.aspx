@@ -33,7 +33,7 @@
                 <asp:Repeater ID="rptCurrentLists" runat="server" OnItemCommand="rptCurrentLists_ItemCommand">
                     <ItemTemplate>
                         <div class="list-row">
-                            <span><%# Eval("Name") %></span>
+                            <span><%# HttpUtility.HtmlEncode(Eval("Name")) %></span>
                             <asp:LinkButton ID="lnkRemove" runat="server" CommandName="Remove" CommandArgument='<%# Eval("Id") %>'
                                 OnClientClick="return confirm('¿Quitar el documento de esta lista?');">Quitar</asp:LinkButton>
                         </div>

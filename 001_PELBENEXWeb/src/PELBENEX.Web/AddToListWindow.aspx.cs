@@ -128,7 +128,8 @@ namespace PELBENEX.Web
             {
                 int listId = int.Parse(e.CommandArgument.ToString());
                 ListBL bl = new ListBL();
-                bl.RemoveDocumentFromList(DocumentId, listId);
+                if (bl.GetListsByUser(UserId).Any(l => l.Id == listId))
+                    bl.RemoveDocumentFromList(DocumentId, listId);
                 BindData();
             }
         }

@@ -304,7 +304,7 @@ namespace PELBENEX.Web
             rptContents.DataSource = items.OrderBy(i => i.ItemType == "Folder" ? 0 : 1).ThenBy(i => i.Name).ToList();
             rptContents.DataBind();
 
-            string path = hBL.GetHierarchyPath(hierarchyId);
+            string path = HttpUtility.HtmlEncode(hBL.GetHierarchyPath(hierarchyId));
             if (CurrentUAId > 0)
             {
                 var ua = UnidadAdministrativaBL.GetById(CurrentUAId);
@@ -459,7 +459,7 @@ namespace PELBENEX.Web
 
                 foreach (var tl in topLevel)
                 {
-                    var node = new TreeNode("&#128193; " + tl.Name, tl.Id.ToString());
+                    var node = new TreeNode("&#128193; " + HttpUtility.HtmlEncode(tl.Name), tl.Id.ToString());
                     uaNode.ChildNodes.Add(node);
                     AddChildNodes(node, tl, foldersToRender, searchTerm);
                 }
@@ -471,7 +471,7 @@ namespace PELBENEX.Web
             var children = foldersToRender.Where(h => h.ParentId == parentHierarchy.Id).OrderBy(h => h.Name).ToList();
             foreach (var child in children)
             {
-                var node = new TreeNode("&#128193; " + child.Name, child.Id.ToString());
+                var node = new TreeNode("&#128193; " + HttpUtility.HtmlEncode(child.Name), child.Id.ToString());
                 parentNode.ChildNodes.Add(node);
                 AddChildNodes(node, child, foldersToRender, searchTerm);
             }

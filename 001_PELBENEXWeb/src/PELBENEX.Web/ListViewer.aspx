@@ -30,7 +30,7 @@
                         <asp:Repeater ID="rptDocuments" runat="server" OnItemCommand="rptDocuments_ItemCommand">
                             <ItemTemplate>
                                 <div class="lv-doc">
-                                    <span><%# Eval("Documents.UserFilename") %></span>
+                                    <span><%# HttpUtility.HtmlEncode(Eval("Documents.UserFilename")) %></span>
                                     <span>
                                         <asp:LinkButton ID="lnkPreview" runat="server" CommandName="PreviewDocument" CommandArgument='<%# Eval("DocumentId") %>'>Vista previa</asp:LinkButton>
                                         <asp:LinkButton ID="lnkRemove" runat="server" CommandName="RemoveDocument" CommandArgument='<%# Eval("Id") %>'

@@ -96,7 +96,7 @@ namespace PELBENEX.Web
             if (doc != null)
             {
                 string displayName = !string.IsNullOrWhiteSpace(doc.UserFilename) ? doc.UserFilename : doc.Id.ToString("D8");
-                lblPreviewDocName.Text = displayName;
+                lblPreviewDocName.Text = System.Web.HttpUtility.HtmlEncode(displayName);
             }
         }
     }

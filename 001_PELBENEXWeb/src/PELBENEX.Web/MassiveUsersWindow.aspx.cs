@@ -128,7 +128,7 @@ namespace PELBENEX.Web
             }
 
             // Extend ExecutionTimeout for large batches
-            Server.ScriptTimeout = 600; // 10 minutes
+            Server.ScriptTimeout = 600 + rows.Count * 2; // 10 minutes, plus the 2-second pause between users
 
             // Process each row
             var results = new List<UserResult>();

@@ -126,10 +126,11 @@ namespace PELBENEX.Web
                 var docBL = new DocumentBL();
                 var hierarchyBL = new HierarchyBL();
 
-                // Get source documents sorted by ID
+                // Get source documents sorted by ID (those the user may see: public ones of the UA, private ones of their own)
+                var userIdsInUA = UserBL.GetUserIdsInSameUA(UserId);
                 var sourceDocs = DocumentIds
                     .Select(id => docBL.GetDocumentById(id))
-                    .Where(d => d != null)
+                    .Where(d => d != null && (d.IsPrivate == true ? d.CreatedBy == UserId : userIdsInUA.Contains(d.CreatedBy)))
                     .OrderBy(d => d.Id)
                     .ToList();
 
@@ -245,10 +246,10 @@ namespace PELBENEX.Web
                         "Merged " + sourceDocs.Count + " docs (IDs: " + string.Join(",", DocumentIds) + ") into " + newFilename);
                 }
 
-                // Delete originals if checked
+                // Delete originals if checked (only those whose file went into the merged PDF)
                 if (deleteOriginals)
                 {
-                    DeleteOriginalDocuments(sourceDocs, sourceFiles, basePath, userFilesBase);
+                    DeleteOriginalDocuments(sourceDocs.Where(d => sourceFiles.Any(sf => sf.DocId == d.Id)).ToList(), sourceFiles, basePath, userFilesBase);
                 }
 
                 lblStatus.Text = "&#10003; PDF creado exitosamente: " + newFilename;

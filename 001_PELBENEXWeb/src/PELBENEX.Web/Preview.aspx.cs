@@ -69,7 +69,7 @@ namespace PELBENEX.Web
             string previewFileName = document.IsPrivate == true ? document.UserFilename : document.Id.ToString("D8") + ".pdf";
 
             Response.Clear();
-            Response.ContentType = document.IsPrivate == true ? document.UserFilename.EndsWith("pdf") ? "application/pdf" : "application/" + Path.GetExtension(document.UserFilename).TrimStart('.') : "application/pdf";
+            Response.ContentType = document.IsPrivate == true ? document.UserFilename.EndsWith("pdf") ? "application/pdf" : MimeMapping.GetMimeMapping(document.UserFilename) : "application/pdf";
             Response.AddHeader("Content-Disposition", $"inline; filename=\"{previewFileName}\"");
 
             try

@@ -35,7 +35,7 @@ namespace PELBENEX.Web
             if (eventTarget == "DeleteUser" && !string.IsNullOrEmpty(eventArg))
             {
                 int userId;
-                if (int.TryParse(eventArg, out userId))
+                if (int.TryParse(eventArg, out userId) && UserBL.GetUsersForAdmin(nUserId).Any(u => u.Id == userId))
                 {
                     var userData = UserBL.GetUserById(userId);
                     if (userData != null)
@@ -250,7 +250,7 @@ namespace PELBENEX.Web
             {
                 // Edit mode
                 int uid;
-                if (int.TryParse(editUserId, out uid))
+                if (int.TryParse(editUserId, out uid) && UserBL.GetUsersForAdmin(nUserId).Any(u => u.Id == uid))
                 {
                     var user = UserBL.GetUserById(uid);
                     bool activeFlag = user != null ? user.ActiveFlag : true;
@@ -279,7 +279,7 @@ namespace PELBENEX.Web
         protected void btnSaveRoles_Click(object sender, EventArgs e)
         {
             int editUserId;
-            if (!int.TryParse(hfRolesUserId.Value, out editUserId))
+            if (!int.TryParse(hfRolesUserId.Value, out editUserId) || !UserBL.GetUsersForAdmin(nUserId).Any(u => u.Id == editUserId))
                 return;
 
             var roleValues = Request.Form.GetValues("selectedRoles");
@@ -311,11 +311,12 @@ namespace PELBENEX.Web
         private string JsEscape(string s)
         {
             if (s == null) return "";
-            return s.Replace("\\", "\\\\")
+            // Escaped for the JS string and then for the onclick="..." attribute that holds it
+            return System.Web.HttpUtility.HtmlAttributeEncode(s.Replace("\\", "\\\\")
                      .Replace("'", "\\'")
                      .Replace("\"", "\\\"")
                      .Replace("\n", "")
-                     .Replace("\r", "");
+                     .Replace("\r", ""));
         }
     }
 }

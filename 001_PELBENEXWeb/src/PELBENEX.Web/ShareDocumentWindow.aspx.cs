@@ -70,7 +70,9 @@ namespace PELBENEX.Web
 
         protected void rptSharedWith_ItemCommand(object source, RepeaterCommandEventArgs e)
         {
-            if (e.CommandName == "Remove" && int.TryParse(e.CommandArgument.ToString(), out int userIdToRemove))
+            // Only the owner, or the user who made the share, removes it
+            if (e.CommandName == "Remove" && int.TryParse(e.CommandArgument.ToString(), out int userIdToRemove)
+                && (new DocumentBL().GetDocumentById(DocumentId)?.CreatedBy == UserId || _shareBL.GetSharesForDocument(DocumentId).Any(s => s.UserId == userIdToRemove && s.CreatedBy == UserId)))
             {
                 _shareBL.RemoveShare(DocumentId, userIdToRemove);
                 BindData();

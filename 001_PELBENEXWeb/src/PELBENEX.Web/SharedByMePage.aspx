@@ -14,7 +14,7 @@
         <HeaderTemplate><table class="sh-table"><tr><th>Carpeta</th><th>Compartida con</th><th>Fecha</th><th></th></tr></HeaderTemplate>
         <ItemTemplate>
             <tr>
-                <td><%# Eval("Hierarchies.Name") %></td>
+                <td><%# HttpUtility.HtmlEncode(Eval("Hierarchies.Name")) %></td>
                 <td><%# Eval("Users.FullName") %></td>
                 <td><%# Eval("Created", "{0:dd/MM/yyyy HH:mm}") %></td>
                 <td><asp:LinkButton ID="lnkUnshare" runat="server" CommandName="Unshare" CommandArgument='<%# Eval("HierarchyId") + "|" + Eval("UserId") %>'
@@ -30,7 +30,7 @@
         <HeaderTemplate><table class="sh-table"><tr><th>Documento</th><th>Compartido con</th><th>Fecha</th><th></th></tr></HeaderTemplate>
         <ItemTemplate>
             <tr>
-                <td><%# Eval("Documents.UserFilename") %></td>
+                <td><%# HttpUtility.HtmlEncode(Eval("Documents.UserFilename")) %></td>
                 <td><%# Eval("Users.FullName") %></td>
                 <td><%# Eval("Created", "{0:dd/MM/yyyy HH:mm}") %></td>
                 <td><asp:LinkButton ID="lnkUnshare" runat="server" CommandName="Unshare" CommandArgument='<%# Eval("DocumentId") + "|" + Eval("UserId") %>'

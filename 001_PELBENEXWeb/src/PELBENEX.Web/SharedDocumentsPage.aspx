@@ -14,7 +14,7 @@
         <HeaderTemplate><table class="sh-table"><tr><th>Carpeta</th><th>Compartida por</th><th>Fecha</th></tr></HeaderTemplate>
         <ItemTemplate>
             <tr>
-                <td><a href='SharedHierarchyViewer.aspx?ID=<%# Eval("ShareLink") %>'><%# Eval("Hierarchies.Name") %></a></td>
+                <td><a href='SharedHierarchyViewer.aspx?ID=<%# Eval("ShareLink") %>'><%# HttpUtility.HtmlEncode(Eval("Hierarchies.Name")) %></a></td>
                 <td><%# Eval("Users1.FullName") %></td>
                 <td><%# Eval("Created", "{0:dd/MM/yyyy HH:mm}") %></td>
             </tr>
@@ -28,7 +28,7 @@
         <HeaderTemplate><table class="sh-table"><tr><th>Documento</th><th>Compartido por</th><th>Fecha</th></tr></HeaderTemplate>
         <ItemTemplate>
             <tr>
-                <td><a href='SharedDocumentViewer.aspx?ID=<%# Eval("ShareLink") %>' target="_blank"><%# Eval("Documents.UserFilename") %></a></td>
+                <td><a href='SharedDocumentViewer.aspx?ID=<%# Eval("ShareLink") %>' target="_blank"><%# HttpUtility.HtmlEncode(Eval("Documents.UserFilename")) %></a></td>
                 <td><%# Eval("Users1.FullName") %></td>
                 <td><%# Eval("Created", "{0:dd/MM/yyyy HH:mm}") %></td>
             </tr>

@@ -12,7 +12,7 @@
         <HeaderTemplate><table class="sh-table"><tr><th>Carpeta</th><th>Compartida por</th><th>Fecha</th></tr></HeaderTemplate>
         <ItemTemplate>
             <tr>
-                <td><a href='SharedHierarchyViewer.aspx?ID=<%# Eval("ShareLink") %>'><%# Eval("Hierarchies.Name") %></a></td>
+                <td><a href='SharedHierarchyViewer.aspx?ID=<%# Eval("ShareLink") %>'><%# HttpUtility.HtmlEncode(Eval("Hierarchies.Name")) %></a></td>
                 <td><%# Eval("Users1.FullName") %></td>
                 <td><%# Eval("Created", "{0:dd/MM/yyyy HH:mm}") %></td>
             </tr>

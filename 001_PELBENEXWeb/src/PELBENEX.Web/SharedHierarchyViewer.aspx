@@ -21,7 +21,7 @@
             <ItemTemplate>
                 <tr>
                     <td><%# Eval("DocumentId") %></td>
-                    <td><a href='SharedDocumentViewer.aspx?ID=<%# Eval("PreviewLink") %>' target="_blank"><%# Eval("Title") %></a></td>
+                    <td><a href='SharedDocumentViewer.aspx?ID=<%# Eval("PreviewLink") %>' target="_blank"><%# HttpUtility.HtmlEncode(Eval("Title")) %></a></td>
                     <td><%# Eval("Created", "{0:dd/MM/yyyy HH:mm}") %></td>
                 </tr>
             </ItemTemplate>

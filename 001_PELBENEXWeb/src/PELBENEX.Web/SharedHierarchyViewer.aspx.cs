@@ -46,7 +46,7 @@ namespace PELBENEX.Web
                 return;
             }
 
-            lblFolderName.Text = share.Hierarchies.Name;
+            lblFolderName.Text = System.Web.HttpUtility.HtmlEncode(share.Hierarchies.Name);
             lblSharedBy.Text = share.Users1.FullName;
 
             LoadDocuments(share.HierarchyId);

@@ -22,6 +22,11 @@ namespace PELBENEX.Web
         {
             if (HierarchyId == 0 || UserId == 0) return;
 
+            // Only into a folder of the user's UA: made by its users, or assigned to a UA the user sees
+            var folder = new HierarchyBL().GetHierarchyById(HierarchyId);
+            if (folder == null || (!UserBL.GetUserIdsInSameUA(UserId).Contains(folder.CreatedBy)
+                && !UnidadAdministrativaBL.GetVisibleUAIds(UserId).Contains(folder.UnidadAdministrativaId ?? 0))) return;
+
             if (!fileUpload1.HasFile)
             {
                 lblStatus.Text = "Seleccione el archivo a subir.";
