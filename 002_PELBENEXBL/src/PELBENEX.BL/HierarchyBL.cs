@@ -60,7 +60,7 @@ namespace PELBENEX.BL
 
     public Tags GetTagByName(string tagName)
     {
-      return _context.Tags.FirstOrDefault(t => t.Name.Equals(tagName, StringComparison.OrdinalIgnoreCase));
+      return _context.Tags.FirstOrDefault(t => t.Name == tagName);
     }
 
     public Tags AddTag(string tagName, int userId)

@@ -22,7 +22,7 @@ namespace PELBENEX.BL
             {
                 lstParameters.ForEach(p =>
                 { 
-                    db.Database.ExecuteSqlCommand(@"UPDATE SysParameters SET Value = @p1 WHERE Name = @p2", new SqlParameter("@p1", p.Value), new SqlParameter("@p2", p.Name));
+                    db.Database.ExecuteSqlCommand(@"UPDATE SysParameters SET Value = @p1 WHERE Name = @p2", new SqlParameter("@p1", (object)p.Value ?? DBNull.Value), new SqlParameter("@p2", p.Name));
                 });
                 db.SaveChanges();
             }

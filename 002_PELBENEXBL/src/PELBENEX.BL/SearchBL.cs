@@ -167,6 +167,10 @@ namespace PELBENEX.BL
                 }
             }
 
+            // A query of several words: the word where it starts
+            if (foundIndex == -1 && text.ToLower().Contains(lowerQuery))
+                foundIndex = text.Substring(0, text.ToLower().IndexOf(lowerQuery, StringComparison.Ordinal) + 1).Split(new[] { ' ', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries).Length - 1;
+
             if (foundIndex == -1) return null;
 
             int start = Math.Max(0, foundIndex - words);
