@@ -3,7 +3,8 @@
 // tables afresh and runs as LINQ to Objects over them (string comparisons ignore case, as the
 // database collation does); loaded rows go through an identity map and get their navigation
 // properties filled from the EF6 annotations; SaveChanges writes adds and removes in the order
-// they were made, then the changes of tracked entities, inside the open transaction if any.
+// they were made, then the changes of tracked entities, inside the open transaction, or else in
+// one of its own (as EF6 does), so that a failed SaveChanges writes nothing.
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
@@ -104,8 +105,10 @@ namespace System.Data.Entity
 
         public virtual int SaveChanges()
         {
-            return WithConnection((conn, tx) =>
+            return WithConnection((conn, open) =>
             {
+                var own = open == null ? conn.BeginTransaction() : null;
+                var tx = open ?? own;
                 int count = 0;
                 var pending = _pending.ToList();
                 _pending.Clear();
@@ -148,6 +151,7 @@ namespace System.Data.Entity
                         count += cmd.ExecuteNonQuery();
                     _snapshots[entry.Key] = current;
                 }
+                own?.Commit();
                 return count;
             });
         }

@@ -59,6 +59,7 @@ namespace PELBENEX.OCR
 
                             string extractedText = "";
                             string imagePath = "";
+                            bool textSaved = true;
 
                             try
                             {
@@ -127,6 +128,7 @@ namespace PELBENEX.OCR
                                     }
                                     catch (Exception exMergeOcr)
                                     {
+                                        textSaved = false;
                                         Console.WriteLine($"[{DateTime.Now:yyyy-MM-dd HH:mm:ss}] Error routing OCR text to merged parent for Document ID {doc.Id}: {exMergeOcr.Message}");
                                     }
                                 }
@@ -135,10 +137,11 @@ namespace PELBENEX.OCR
                                     docBL.UpdateOcrText(doc.Id, extractedText);
                                 }
 
-                                // Clean up the temporary image file after OCR is done or attempted
+                                // Clean up the temporary image file after OCR is done or attempted,
+                                // unless its text could not be saved: the page is OCR'd again
                                 try
                                 {
-                                    File.Delete(imagePath);
+                                    if (textSaved) File.Delete(imagePath);
                                 }
                                 catch (Exception exDelete)
                                 {
