@@ -126,11 +126,10 @@ namespace PELBENEX.Web
                 var docBL = new DocumentBL();
                 var hierarchyBL = new HierarchyBL();
 
-                // Get source documents sorted by ID (those the user may see: public ones of the UA, private ones of their own)
-                var userIdsInUA = UserBL.GetUserIdsInSameUA(UserId);
+                // Get source documents sorted by ID (only those DocumentsView lists to the user in their folder)
                 var sourceDocs = DocumentIds
                     .Select(id => docBL.GetDocumentById(id))
-                    .Where(d => d != null && (d.IsPrivate == true ? d.CreatedBy == UserId : userIdsInUA.Contains(d.CreatedBy)))
+                    .Where(d => d != null && d.HierarchyId.HasValue && docBL.GetDocumentsByHierarchyId(d.HierarchyId.Value, UserId).Any(v => v.Id == d.Id))
                     .OrderBy(d => d.Id)
                     .ToList();
 
