@@ -30,9 +30,9 @@ namespace PELBENEX.BL
     {
       // Roots assigned to the UA, or unassigned roots created by its users (for Admin Sistema, also by users without UA).
       bool isAdmSis = UnidadAdministrativaBL.IsAdminSistema(uaId);
-      using (var p = new pelbenexEntities())
+      using (var db = new pelbenexEntities())
       {
-        var userIds = p.Users.Where(u => u.UnidadAdministrativaId == uaId || (isAdmSis && u.UnidadAdministrativaId == null)).Select(u => u.Id).ToList();
+        var userIds = db.Users.Where(u => u.UnidadAdministrativaId == uaId || (isAdmSis && u.UnidadAdministrativaId == null)).Select(u => u.Id).ToList();
         return _context.Hierarchies
           .Where(h => h.ParentId == null && (h.UnidadAdministrativaId == uaId || (h.UnidadAdministrativaId == null && userIds.Contains(h.CreatedBy))))
           .OrderBy(h => h.Name)

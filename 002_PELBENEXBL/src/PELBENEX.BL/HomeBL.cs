@@ -8,26 +8,26 @@ namespace PELBENEX.BL
   {
     public int GetTotalDocuments(int userId)
     {
-      using (var p = new pelbenexEntities())
+      using (var db = new pelbenexEntities())
       {
         var userIdsInUA = UserBL.GetUserIdsInSameUA(userId);
-        return p.Documents.Count(d => (d.IsPrivate == null || d.IsPrivate == false) && userIdsInUA.Contains(d.CreatedBy)
+        return db.Documents.Count(d => (d.IsPrivate == null || d.IsPrivate == false) && userIdsInUA.Contains(d.CreatedBy)
           || (d.IsPrivate == true && d.CreatedBy == userId));
       }
     }
     public int GetOpenCajas(int userId)
     {
-      using (var p = new pelbenexEntities())
+      using (var db = new pelbenexEntities())
       {
         var userIdsInUA = UserBL.GetUserIdsInSameUA(userId);
-        return p.Hierarchies.Count(h => h.ParentId == null && userIdsInUA.Contains(h.CreatedBy));
+        return db.Hierarchies.Count(h => h.ParentId == null && userIdsInUA.Contains(h.CreatedBy));
       }
     }
     public int GetTotalActiveUsers()
     {
-      using (var p = new pelbenexEntities())
+      using (var db = new pelbenexEntities())
       {
-        return p.Users.Count(u => u.ActiveFlag == true);
+        return db.Users.Count(u => u.ActiveFlag == true);
       }
     }
   }

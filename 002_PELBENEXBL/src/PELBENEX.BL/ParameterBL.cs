@@ -30,13 +30,10 @@ namespace PELBENEX.BL
 
         public static String GetParameterValue(string strParameter)
         {
-            string strResult = "";
             using (pelbenexEntities db = new pelbenexEntities())
             {
-                strResult = db.SysParameters.FirstOrDefault(x => x.Name == strParameter).Value;
+                return db.SysParameters.FirstOrDefault(x => x.Name == strParameter).Value;
             }
-
-            return strResult;
         }
     }
 }

@@ -106,14 +106,14 @@ namespace PELBENEX.BL
                     docQ = docQ.Where(d => (d.OCRText != null && d.OCRText.ToLower().Contains(lowerCaseQuery))
                         || d.DocumentTagXREF.Any(x => x.Tags.Name.ToLower().Contains(lowerCaseQuery))
                         || d.Id.ToString().Contains(lowerCaseQuery)
-                        || (d.UserFilename ?? "").ToString().Contains(lowerCaseQuery));
+                        || (d.UserFilename ?? "").Contains(lowerCaseQuery));
                 }
                 else
                 {
                     // General search: por OCR, ID o Filename
                     docQ = docQ.Where(d => (d.OCRText != null && d.OCRText.ToLower().Contains(lowerCaseQuery))
                         || d.Id.ToString().Contains(lowerCaseQuery)
-                        || (d.UserFilename ?? "").ToString().Contains(lowerCaseQuery));
+                        || (d.UserFilename ?? "").Contains(lowerCaseQuery));
                 }
 
                 var dResults = docQ.ToList();

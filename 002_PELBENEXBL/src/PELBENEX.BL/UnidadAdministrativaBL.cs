@@ -59,20 +59,18 @@ namespace PELBENEX.BL
 
                 if (!user.UnidadAdministrativaId.HasValue)
                 {
-                    var allActive = ctx.UnidadAdministrativa
+                    return ctx.UnidadAdministrativa
                         .Where(ua => ua.Activo)
                         .Select(ua => ua.Id)
                         .ToList();
-                    return allActive;
                 }
 
                 if (IsAdminSistema(user.UnidadAdministrativaId))
                 {
-                    var allActive = ctx.UnidadAdministrativa
+                    return ctx.UnidadAdministrativa
                         .Where(ua => ua.Activo)
                         .Select(ua => ua.Id)
                         .ToList();
-                    return allActive;
                 }
 
                 return GetUnitAndSubordinateIds(user.UnidadAdministrativaId.Value);

@@ -13,18 +13,18 @@ namespace PELBENEX.BL
     {
         public static Boolean AuthenticateUser(String Username, String Password)
         {
-            using (var c = PELBENEX.DA.SQL.GetConnection("pelbenexCS"))
+            using (var conn = PELBENEX.DA.SQL.GetConnection("pelbenexCS"))
             {
 
-                var q = "SELECT COUNT(*) FROM dbo.Users WHERE Username = @p1 AND Password = @p2 AND ActiveFlag = 1";
+                var sql = "SELECT COUNT(*) FROM dbo.Users WHERE Username = @p1 AND Password = @p2 AND ActiveFlag = 1";
 
-                ArrayList P = new ArrayList
+                ArrayList values = new ArrayList
                 {
                     Username,
                     Password
                 };
 
-                DataTable dt = DA.SQL.RunQuery(q, P, c, null);
+                DataTable dt = DA.SQL.RunQuery(sql, values, conn, null);
 
                 return (Convert.ToInt32(dt.Rows[0][0]) > 0);
             }
@@ -34,13 +34,11 @@ namespace PELBENEX.BL
         {
             using (var db = new pelbenexEntities())
             {
-                List<string> lstRoles = db.Roles
+                return db.Roles
                     .Join(db.UserRoleXREF, r => r.Id, urx => urx.RoleId, (r, urx) => new { r, urx })
                     .Where(h => h.urx.UserId == nUserId)
                     .Select(h => h.r.Name)
                     .ToList();
-
-                return lstRoles;
             }
         }
 
@@ -48,9 +46,7 @@ namespace PELBENEX.BL
         {
             using (var db = new pelbenexEntities())
             {
-                Users u = db.Users.Find(UserId);
-
-                return u;
+                return db.Users.Find(UserId);
             }
         }
 
@@ -58,9 +54,7 @@ namespace PELBENEX.BL
         {
             using (var db = new pelbenexEntities())
             {
-                Users user = db.Users.FirstOrDefault(u => u.Username == sUsername);
-
-                return user;
+                return db.Users.FirstOrDefault(u => u.Username == sUsername);
             }
         }
 
@@ -68,39 +62,29 @@ namespace PELBENEX.BL
         {
             using (var db = new pelbenexEntities())
             {
-                var lstRoleAbbreviations = db.Roles
+                return db.Roles
                     .Join(db.UserRoleXREF, r => r.Id, urx => urx.RoleId, (r, urx) => new { r, urx })
                     .Where(h => h.urx.UserId == id)
                     .Select(h => h.r.Abbreviation)
                     .ToList();
-
-                return lstRoleAbbreviations;
             }
         }
 
         public static Boolean DoesUsernameExist(string sUsername)
         {
-            bool bExists = false;
-
             using (var db = new pelbenexEntities())
             {
-                int n = db.Users.Count(x => x.Username == sUsername);
-
-                bExists = (n > 0);
+                return db.Users.Count(x => x.Username == sUsername) > 0;
             }
-
-            return bExists;
         }
 
         public static void SendUsername(string sUsername, string sPassword, string sEmail)
         {
             List<SysParameters> lstSP = ParameterBL.GetParameters();
             
-            string sTemp = !lstSP.FirstOrDefault(p => p.Name.Equals("EmailSendLocal")).Value.ToString().Equals("YES")
+            string toAddress = !lstSP.FirstOrDefault(p => p.Name.Equals("EmailSendLocal")).Value.ToString().Equals("YES")
                 ? (sEmail ?? lstSP.FirstOrDefault(p => p.Name.Equals("EmailLocalAccount")).Value.ToString()).Trim()
                 : lstSP.FirstOrDefault(p => p.Name.Equals("EmailLocalAccount")).Value.ToString();
-
-            string toAddress = sTemp;
 
             var t = new System.Threading.Thread(() =>
             {
@@ -126,15 +110,13 @@ SELECT r.*
 	WHERE r.ActiveFlag = 1
 		AND r.Id NOT IN (SELECT urx.RoleId FROM UserRoleXREF AS urx WHERE urx.UserId = {0})
 		{1}
-", nUserId, lstRoles.Contains("ADMINISTRADOR") ? "" : "AND r.Name NOT IN ('ADMINISTRADOR', 'SISTEMA')");
+", nUserId, lstRoles.Contains(Constants.RoleADMIN) ? "" : "AND r.Name NOT IN ('ADMINISTRADOR', 'SISTEMA')");
 
-                var l = db.Roles.SqlQuery(q).OrderBy(x => x.Name).ToList();
-
-                return l;
+                return db.Roles.SqlQuery(q).OrderBy(x => x.Name).ToList();
             }
         }
 
-        public static void AddUserRoles(int userId, List<int> selectedRoles, DateTime now, int userid)
+        public static void AddUserRoles(int userId, List<int> selectedRoles, DateTime now, int createdBy)
         {
             using (var db = new pelbenexEntities())
             {
@@ -160,7 +142,7 @@ SELECT r.*
                                 UserId = userId,
                                 RoleId = roleId,
                                 Created = now,
-                                CreatedBy = userid
+                                CreatedBy = createdBy
                             });
 
                             db.SaveChanges();
@@ -253,7 +235,7 @@ SELECT r.*
                         usersQuery = usersQuery.Where(u => u.UnidadAdministrativaId != admSisUAId.Value);
                 }
 
-                var result = usersQuery
+                return usersQuery
                     .OrderBy(u => u.Firstname)
                     .ThenBy(u => u.Lastname)
                     .Select(u => new UserListItem
@@ -274,8 +256,6 @@ SELECT r.*
                             .ToList()
                     })
                     .ToList();
-
-                return result;
             }
         }
 
@@ -370,7 +350,7 @@ SELECT r.*
             {
                 var query = db.Roles.Where(r => r.ActiveFlag == true);
                 if (!includeAdminRoles)
-                    query = query.Where(r => r.Name != "ADMINISTRADOR" && r.Name != "SISTEMA");
+                    query = query.Where(r => r.Name != Constants.RoleADMIN && r.Name != "SISTEMA");
                 return query.OrderBy(r => r.Name).ToList();
             }
         }
