@@ -34,7 +34,6 @@ namespace PELBENEX.OCR
                 {
                     DocumentBL docBL = new DocumentBL();
                     HierarchyBL hierBL = new HierarchyBL();
-                    LogBL logBL = new LogBL();
 
                     // Loop to continuously process documents within the time limit
                     while (stopwatch.Elapsed.TotalMinutes < timeLimitMinutes)
@@ -111,7 +110,7 @@ namespace PELBENEX.OCR
                                             {
                                                 parentDoc.OCRText = string.IsNullOrEmpty(parentDoc.OCRText)
                                                     ? extractedText
-                                                    : parentDoc.OCRText + System.Environment.NewLine + extractedText;
+                                                    : parentDoc.OCRText + Environment.NewLine + extractedText;
                                                 parentDoc.LastUpdated = DateTime.Now;
                                             }
                                             // La fila de página queda OBSOLETA: se borran sus
