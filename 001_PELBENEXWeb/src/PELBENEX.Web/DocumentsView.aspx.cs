@@ -170,7 +170,7 @@ namespace PELBENEX.Web
                 {
                     int? parentId = folder.ParentId;
                     
-                    // Soft delete the folder
+                    // Delete the folder with its subfolders and documents
                     hBL.DeleteHierarchy(id, UserId);
                     
                     // Refresh tree view
@@ -382,7 +382,7 @@ namespace PELBENEX.Web
             var units = UnidadAdministrativaBL.GetVisibleUnidades(UserId);
 
             var creatorIds = allHierarchies.Select(h => h.CreatedBy).Distinct().ToList();
-            var userUnitMap = new Dictionary<int, int?>();
+            Dictionary<int, int?> userUnitMap;
             using(var ctx = new pelbenexEntities()) {
                 userUnitMap = ctx.Users
                                  .Where(u => creatorIds.Contains(u.Id))

@@ -20,8 +20,8 @@ namespace PELBENEX.Web
             if (Session["Roles"] == null || !(Session["Roles"] as List<string>).Contains(Constants.RoleADMIN)) { Response.Redirect("Home.aspx"); return; }
 
             // Solo Administradores del Sistema
-            Users sUser = UserBL.GetUserById(nUserId);
-            if (sUser == null || !UnidadAdministrativaBL.IsAdminSistema(sUser.UnidadAdministrativaId))
+            Users user = UserBL.GetUserById(nUserId);
+            if (user == null || !UnidadAdministrativaBL.IsAdminSistema(user.UnidadAdministrativaId))
             { Response.Redirect("Settings.aspx"); return; }
 
             litSettingsMenu.Text = SettingsMenuHelper.RenderMenu("log", nUserId);

@@ -16,7 +16,7 @@ namespace PELBENEX.Web
 {
     public partial class MassiveUsersWindow : System.Web.UI.Page
     {
-        private int nUserId { get { return (System.Int32)Session["UserId"]; } }
+        private int nUserId { get { return (int)Session["UserId"]; } }
         private List<string> lstRoles { get { return Session["Roles"] as List<string>; } }
 
         class UserRow
@@ -67,7 +67,7 @@ namespace PELBENEX.Web
             int? roleEscanearId = null;
             using (pelbenexEntities db = new pelbenexEntities())
             {
-                var roleConsulta = db.Roles.FirstOrDefault(r => r.Name == "CONSULTA" && r.ActiveFlag == true);
+                var roleConsulta = db.Roles.FirstOrDefault(r => r.Name == Constants.RoleREAD && r.ActiveFlag == true);
                 var roleEscanear = db.Roles.FirstOrDefault(r => r.Name == "ESCANEAR" && r.ActiveFlag == true);
                 if (roleConsulta != null) roleConsultaId = roleConsulta.Id;
                 if (roleEscanear != null) roleEscanearId = roleEscanear.Id;

@@ -220,7 +220,6 @@ namespace PELBENEX.Web
                 int? inheritedUaId = destHierarchy?.UnidadAdministrativaId;
 
                 // Create new document
-                int newDocId;
                 using (pelbenexEntities db = new pelbenexEntities())
                 {
                     Documents newDoc = new Documents
@@ -238,7 +237,6 @@ namespace PELBENEX.Web
                     };
                     db.Documents.Add(newDoc);
                     db.SaveChanges();
-                    newDocId = newDoc.Id;
 
                     // Log
                     LogBL.AddLog("UNIR DOCUMENTOS", UserId, newDoc.Id,

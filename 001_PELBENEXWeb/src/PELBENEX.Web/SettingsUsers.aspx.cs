@@ -45,8 +45,7 @@ namespace PELBENEX.Web
             }
 
             // Handle roles postback - user selected from modal
-            string arg = Request[postEventSourceID];
-            if (arg == "LoadRoles" && !string.IsNullOrEmpty(eventArg))
+            if (eventTarget == "LoadRoles" && !string.IsNullOrEmpty(eventArg))
             {
                 int targetUserId;
                 if (int.TryParse(eventArg, out targetUserId))
@@ -203,7 +202,7 @@ namespace PELBENEX.Web
             var existingRoles = UserBL.GetUserRoles(userId);
             var existingRoleIds = new HashSet<int>(existingRoles.Select(r => r.Id));
 
-            bool isGeneralAdmin = lstRoles.Contains("ADMINISTRADOR");
+            bool isGeneralAdmin = lstRoles.Contains(Constants.RoleADMIN);
             var allRoles = UserBL.GetAllActiveRoles(isGeneralAdmin);
 
             var sb = new StringBuilder();
@@ -297,7 +296,6 @@ namespace PELBENEX.Web
             UserBL.AddUserRoles(editUserId, selectedIds, DateTime.Now, nUserId);
 
             // Log
-            var user = UserBL.GetUserById(editUserId);
             var roles = UserBL.GetUserRoles(editUserId);
             var roleNames = string.Join(", ", roles.Select(r => r.Name));
             LogBL.AddLog("MODIFICAR ROLES DE USUARIO", nUserId, editUserId, roleNames);

@@ -17,15 +17,15 @@ namespace PELBENEX.Web
 
         protected void Page_Load(object sender, EventArgs e)
         {
-            string linkFile = Request.QueryString["ID"];
-            if (string.IsNullOrEmpty(linkFile))
+            string linkId = Request.QueryString["ID"];
+            if (string.IsNullOrEmpty(linkId))
             {
                 ShowError("Enlace inválido.");
                 return;
             }
 
             var shareBL = new ShareBL();
-            var share = shareBL.GetSharedHierarchyByLink(linkFile);
+            var share = shareBL.GetSharedHierarchyByLink(linkId);
 
             if (share == null)
             {
@@ -38,9 +38,9 @@ namespace PELBENEX.Web
                 Response.Redirect("Login.aspx?ReturnUrl=" + Server.UrlEncode(Request.Url.PathAndQuery));
                 return;
             }
-            int currentUserIdOwner = (int)Session["UserId"];
+            int currentUserId = (int)Session["UserId"];
 
-            if (share.UserId != currentUserIdOwner)
+            if (share.UserId != currentUserId)
             {
                 ShowError("No tiene permiso para ver esta carpeta.");
                 return;
@@ -51,7 +51,7 @@ namespace PELBENEX.Web
 
             LoadDocuments(share.HierarchyId);
 
-            LogBL.AddLog("VER CARPETA COMPARTIDA", currentUserIdOwner, share.HierarchyId, "Folder: " + share.Hierarchies.Name);
+            LogBL.AddLog("VER CARPETA COMPARTIDA", currentUserId, share.HierarchyId, "Folder: " + share.Hierarchies.Name);
         }
 
         private void LoadDocuments(int hierarchyId)

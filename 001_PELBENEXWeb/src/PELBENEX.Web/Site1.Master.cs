@@ -32,10 +32,10 @@ namespace PELBENEX.Web
 
                 if (Session["Roles"] != null)
                 {
-                    var l = (List<string>)Session["Roles"];
-                    lblUserRole.Text = string.Join(", ", l);
+                    var roles = (List<string>)Session["Roles"];
+                    lblUserRole.Text = string.Join(", ", roles);
                     // Mostrar boton de configuracion solo a admins
-                    lnkSettings.Visible = l.Contains(PELBENEX.DA.Constants.RoleADMIN);
+                    lnkSettings.Visible = roles.Contains(PELBENEX.DA.Constants.RoleADMIN);
                 }
             }
         }
